@@ -11,6 +11,9 @@ namespace ClienteServicioWeb.PorHttpWebRequest
 {
     public class AutorizacionCESRIWS
     {
+        public string rutaPruebas { get; set; } = "https://celcer.sri.gob.ec";
+        public string rutaProduccion { get; set; } = "https://cel.sri.gob.ec";
+
         /// <summary>
         /// Queries the authorization state of one receipt by its access key; ambientePrueba picks
         /// the test host.
@@ -54,10 +57,10 @@ namespace ClienteServicioWeb.PorHttpWebRequest
             string Url = "";
                 if (ambientePrueba)
                 {
-                    Url = "https://celcer.sri.gob.ec";
+                    Url = rutaPruebas;
                 }
                 else {
-                    Url = "https://cel.sri.gob.ec";
+                    Url = rutaProduccion;
                 }
             return Url;
         }
