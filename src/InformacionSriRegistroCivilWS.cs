@@ -118,10 +118,11 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                 if (codigoPaquete.Equals("40"))
                 {
                     // separaNombres puts surnames at index 0 and given names at index 1. It
-                    // returns an empty list when the name has fewer than two parts.
+                    // returns an empty list when the name has fewer than two parts, which gives
+                    // "NA" for both, as in package 39.
                     List<GenericoDto> partesNombre = separaNombres(institucion.datosPrincipales.Where(a => a.codigo.Equals("2")).First().valor);
-                    datosTercero.Add(new GenericoDto("NOMBRES", partesNombre[1].Valor));
-                    datosTercero.Add(new GenericoDto("APELLIDOS", partesNombre[0].Valor));
+                    datosTercero.Add(new GenericoDto("NOMBRES", partesNombre.Count.Equals(0) ? "NA" : partesNombre[1].Valor));
+                    datosTercero.Add(new GenericoDto("APELLIDOS", partesNombre.Count.Equals(0) ? "NA" : partesNombre[0].Valor));
                     datosTercero.Add(new GenericoDto("NOMBRECOMERCIAL", institucion.datosPrincipales.Where(a => a.codigo.Equals("2")).First().valor));
                     datosTercero.Add(new GenericoDto("RAZONSOCIAL", institucion.datosPrincipales.Where(a => a.codigo.Equals("2")).First().valor));
                     // The country is matched by name and must be a root row, meaning it has no
@@ -285,7 +286,7 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                     {
                         paisId = elementoDG.id_division_geografica;
 
-                        if (partesDG.Length > 1)
+                        if (partesDG.Length > 2)
                         {
                             string nombreDG = partesDG[2].Trim();
                             elementoDG = db.gen_division_geografica.FirstOrDefault(a => !a.borrado && a.nombre.Contains(nombreDG) && a.id_division_geografica_padre != null && a.id_division_geografica_padre.Value.Equals(paisId));

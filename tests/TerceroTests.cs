@@ -67,6 +67,10 @@ namespace Tests
             Assert.Equal(new[] { catalogo("TIPPRS", "NAT"), "NAT", "NATURAL" }, new[] { datos["TIPOPERSONAID"], datos["TIPOPERSONANEMONICO"], datos["TIPOPERSONANOMBRE"] });
             Assert.Equal(new[] { catalogo("TIPCNTRB", "NOR"), "NOR", "NORMAL" }, new[] { datos["TIPOCONTRIBUYENTEID"], datos["TIPOCONTRIBUYENTENEMONICO"], datos["TIPOCONTRIBUYENTENOMBRE"] });
             Assert.Equal(new[] { paisId, provinciaId, ciudadId }.Select(a => a.ToString()), new[] { datos["PAISID"], datos["PROVINCIAID"], datos["CIUDADID"] });
+
+            // Un nombre de una sola parte no se separa.
+            datos = valores(servicio.obtenerInformacionTerceroPorIdentificacion("1756789012"));
+            Assert.Equal(new[] { "NA", "NA" }, new[] { datos["NOMBRES"], datos["APELLIDOS"] });
         }
 
         [Fact]
@@ -82,6 +86,10 @@ namespace Tests
             Assert.Equal("15/03/1985", datos["FECHANACIMIENTO"]);
             Assert.Equal(catalogo("ESTCIV", "CAS"), datos["ESTADOCIVILID"]);
             Assert.Equal(catalogo("GEN", "FEM"), datos["GENEROID"]);
+
+            // Un lugar de solo dos partes (continente y país) no tiene provincia ni ciudad.
+            datos = valores(servicio.obtenerInformacionTerceroPorIdentificacion("1790011223001"));
+            Assert.Equal(new[] { paisId.ToString(), "0", "0" }, new[] { datos["PAISID"], datos["PROVINCIAID"], datos["CIUDADID"] });
         }
 
         [Fact]
