@@ -195,18 +195,16 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                     if (lstDatoGenerico.First(a => a.Texto.Equals("Estado")).Valor.Equals("AUTORIZADO"))
                     {
                         // Rebuilds the authorized document as standalone XML. The service returns
-                        // the receipt escaped inside "comprobante", so "&lt;" and "&gt;" are
-                        // unescaped and the content is wrapped in CDATA to keep it from being
-                        // parsed as child elements. Line breaks and tabs are stripped from the
-                        // whole block, including inside the receipt.
+                        // the receipt escaped inside "comprobante", so "&lt;", "&gt;" and then
+                        // "&amp;" are unescaped and the content is wrapped in CDATA to keep it
+                        // from being parsed as child elements. The receipt keeps its line breaks
+                        // and tabs, which its signature covers.
                         lstDatoGenerico.Add(new GenericoDto("DocumentoXML","<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>" +
                                                                             doc.GetElementsByTagName("autorizaciones")
                                                                             .Item(0).InnerXml.ToString()
                                                                             .Replace("&lt;","<")
                                                                             .Replace("&gt;",">")
-                                                                            .Replace("\r","")
-                                                                            .Replace("\n", "")
-                                                                            .Replace("\t", "")
+                                                                            .Replace("&amp;","&")
                                                                             .Replace("<comprobante>", "<comprobante><![CDATA[")
                                                                             .Replace("</comprobante>", "]]></comprobante>")
                                                                             ));

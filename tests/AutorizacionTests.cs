@@ -15,8 +15,8 @@ namespace Tests
         {
             string ruta = Path.GetTempFileName();
             File.WriteAllText(ruta, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><factura id=\"comprobante\" version=\"1.0.0\"><infoTributaria>" +
-                "<ambiente>1</ambiente><ruc>1712345678001</ruc><claveAcceso>" + ClaveAcceso + "</claveAcceso></infoTributaria>" +
-                "<infoFactura><importeTotal>11.20</importeTotal></infoFactura></factura>");
+                "<ambiente>1</ambiente><ruc>1712345678001</ruc><razonSocial>ANDRADE &amp; HIJOS</razonSocial><claveAcceso>" + ClaveAcceso + "</claveAcceso></infoTributaria>\n" +
+                "\t<infoFactura><importeTotal>11.20</importeTotal></infoFactura></factura>");
             return ruta;
         }
 
@@ -41,7 +41,8 @@ namespace Tests
         {
             using SriSustituto sri = new SriSustituto(0);
             AutorizacionCESRIWS servicio = new AutorizacionCESRIWS { rutaProduccion = sri.Url };
-            servicio.enviarComprobante(escribirComprobante(), false);
+            string archivo = escribirComprobante();
+            servicio.enviarComprobante(archivo, false);
 
             var respuesta = servicio.consultarComprobante(ClaveAcceso, false).ToDictionary(a => a.Texto, a => a.Valor);
             Assert.Equal("AUTORIZADO", respuesta["Estado"]);
@@ -53,6 +54,8 @@ namespace Tests
             XmlDocument comprobante = new XmlDocument();
             comprobante.LoadXml(documento.GetElementsByTagName("comprobante").Item(0).InnerText);
             Assert.Equal("11.20", comprobante.GetElementsByTagName("importeTotal").Item(0).InnerText);
+            // El comprobante vuelve tal como se envió: sin escapes dobles ni espacios quitados.
+            Assert.Equal(File.ReadAllText(archivo), documento.GetElementsByTagName("comprobante").Item(0).InnerText);
 
             var desconocida = servicio.consultarComprobante(ClaveAcceso.Replace("0000000011", "0000000099"), false);
             Assert.Equal("NO ENVIADO", Assert.Single(desconocida).Valor);
