@@ -119,11 +119,11 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                   "Mozilla/4.0 (compatible; MSIE 6.0; MS Web Services Client Protocol 4.0.30319.17929)";
                 HttpWebResponse webresponse = null;
                 string webresult = string.Empty;
-                Stream requestStream = httpWebRequest.GetRequestStream();
+                using Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(requestData, 0, requestData.Length);
                 webresponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 Stream responseStream = webresponse.GetResponseStream();
-                StreamReader rdr = new StreamReader(responseStream);
+                using StreamReader rdr = new StreamReader(responseStream);
                 webresult = rdr.ReadToEnd();
                 rdr.Close();
                 return webresult;

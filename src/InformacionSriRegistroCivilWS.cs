@@ -108,7 +108,7 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                     institucion.datosPrincipales.FirstOrDefault(a => a.codigo.Equals("114") && !string.IsNullOrEmpty(a.valor.Trim())).valor :
                     institucion.datosPrincipales.FirstOrDefault(a => a.codigo.Equals("1") && !string.IsNullOrEmpty(a.valor.Trim())).valor
                     ));
-                INIT db = new INIT();
+                using INIT db = new INIT();
                 gen_catalogo_general elementoCatalogoGeneral = new gen_catalogo_general();
                 gen_division_geografica elementoDG = new gen_division_geografica();
                 List<string> listaCodigosGrupoCatalogo = new List<string>() { "ESTCIV", "GEN", "TIPPRS", "TIPCNTRB" };
