@@ -50,14 +50,14 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                     // 10-character prefix.
                     if (datosTercero.Any(a => a.Texto.Equals("TIPOPERSONANEMONICO") && a.Valor.Equals("NAT")))//si se encuentra el RUC en la DINARDAP de un representante legal
                     {//Se busca la informacion por la identificacion del represnetante legal
-                        List<GenericoDto> datosComplemetantios = new List<GenericoDto>(obtenerInformacionPersonaDinardapPorIdentificacionPorCodigoPaquete(identificacion.Substring(0, identificacion.Length - 3), "40"));
-                        if (!datosComplemetantios.Count.Equals(0))
+                        List<GenericoDto> datosComplementarios = new List<GenericoDto>(obtenerInformacionPersonaDinardapPorIdentificacionPorCodigoPaquete(identificacion.Substring(0, identificacion.Length - 3), "40"));
+                        if (!datosComplementarios.Count.Equals(0))
                         {
                             // Each of these three keys is always added by both package branches,
                             // so the first match exists on both sides.
-                            datosTercero.FirstOrDefault(a => a.Texto.Equals("FECHANACIMIENTO")).Valor = datosComplemetantios.FirstOrDefault(a => a.Texto.Equals("FECHANACIMIENTO")).Valor;
-                            datosTercero.FirstOrDefault(a => a.Texto.Equals("ESTADOCIVILID")).Valor = datosComplemetantios.FirstOrDefault(a => a.Texto.Equals("ESTADOCIVILID")).Valor;
-                            datosTercero.FirstOrDefault(a => a.Texto.Equals("GENEROID")).Valor = datosComplemetantios.FirstOrDefault(a => a.Texto.Equals("GENEROID")).Valor;
+                            datosTercero.FirstOrDefault(a => a.Texto.Equals("FECHANACIMIENTO")).Valor = datosComplementarios.FirstOrDefault(a => a.Texto.Equals("FECHANACIMIENTO")).Valor;
+                            datosTercero.FirstOrDefault(a => a.Texto.Equals("ESTADOCIVILID")).Valor = datosComplementarios.FirstOrDefault(a => a.Texto.Equals("ESTADOCIVILID")).Valor;
+                            datosTercero.FirstOrDefault(a => a.Texto.Equals("GENEROID")).Valor = datosComplementarios.FirstOrDefault(a => a.Texto.Equals("GENEROID")).Valor;
                         }
                     }
 
@@ -402,10 +402,10 @@ namespace ClienteServicioWeb.PorHttpWebRequest
         /// prefixed to the next word, so "DE LA X" becomes one surname part. Trailing particles
         /// with no following word are dropped.
         /// </summary>
-        public List<GenericoDto> separaNombres(string nombreCmpleto)
+        public List<GenericoDto> separaNombres(string nombreCompleto)
         {
             List<GenericoDto> nombreFinal = new List<GenericoDto>();
-            string[] nombresSeparados = nombreCmpleto.Split(' ');
+            string[] nombresSeparados = nombreCompleto.Split(' ');
             List<GenericoDto> separacionDe = new List<GenericoDto>();
             separacionDe.Add(new GenericoDto("DE"));
             separacionDe.Add(new GenericoDto("DEL"));
@@ -420,17 +420,17 @@ namespace ClienteServicioWeb.PorHttpWebRequest
             separacionDe.Add(new GenericoDto("VON"));
             separacionDe.Add(new GenericoDto("VAN"));
             List<GenericoDto> ListaFinal = new List<GenericoDto>();
-            string ape1 = "";
+            string particulas = "";
             for (int i = 0; i < nombresSeparados.Length; i++)
             {
                 if (separacionDe.Any(a => a.Valor.Contains(nombresSeparados[i])))
                 {
-                    ape1 += (ape1.Equals(string.Empty) ? "" : " ") + nombresSeparados[i];
+                    particulas += (particulas.Equals(string.Empty) ? "" : " ") + nombresSeparados[i];
                 }
                 else
                 {
-                    ListaFinal.Add(new GenericoDto(ape1 + (ape1.Equals(string.Empty) ? "" : " ") + nombresSeparados[i]));
-                    ape1 = "";
+                    ListaFinal.Add(new GenericoDto(particulas + (particulas.Equals(string.Empty) ? "" : " ") + nombresSeparados[i]));
+                    particulas = "";
                 }
 
             }
