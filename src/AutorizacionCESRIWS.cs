@@ -24,7 +24,6 @@ namespace ClienteServicioWeb.PorHttpWebRequest
 
             string Url = this.obtenerUrlComprobanteElectronico(ambientePrueba);
             string Servicio = "AutorizacionComprobantesOffline";
-            string Metodo = "AutorizacionComprobantes";
             string MetodoWeb = "comprobantes-electronicos-ws/" + Servicio;
             byte[] RequestData = this.CrearHttpRequestDataConsultarComprobante(claveAcceso);
             Respuesta = this.llamarMetodoWeb(Url, MetodoWeb, RequestData);
@@ -42,7 +41,6 @@ namespace ClienteServicioWeb.PorHttpWebRequest
 
             string Url = this.obtenerUrlComprobanteElectronico(ambientePrueba);
             string Servicio = "RecepcionComprobantesOffline";
-            string Metodo = "RecepcionComprobantes";
             string MetodoWeb = "comprobantes-electronicos-ws/" + Servicio;
             // The file is read as text and re-encoded as UTF-8 before Base64, so the sent bytes
             // are UTF-8 whatever encoding the file declares.
@@ -162,7 +160,7 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                 // ENVIADO" state is returned, with no message or other fields.
                 if (!doc.GetElementsByTagName("numeroComprobantes").Count.Equals(0))
                 {
-                    if (doc.GetElementsByTagName("numeroComprobantes").Item(0).InnerText.ToString().Trim().Equals("0"))
+                    if (doc.GetElementsByTagName("numeroComprobantes").Item(0).InnerText.Trim().Equals("0"))
                     {
                         lstDatoGenerico.Add(new GenericoDto("Estado", "NO ENVIADO", "NOENV"));
                         return lstDatoGenerico;
@@ -201,7 +199,7 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                         // and tabs, which its signature covers.
                         lstDatoGenerico.Add(new GenericoDto("DocumentoXML","<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>" +
                                                                             doc.GetElementsByTagName("autorizaciones")
-                                                                            .Item(0).InnerXml.ToString()
+                                                                            .Item(0).InnerXml
                                                                             .Replace("&lt;","<")
                                                                             .Replace("&gt;",">")
                                                                             .Replace("&amp;","&")

@@ -50,7 +50,7 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                     // 10-character prefix.
                     if (datosTercero.Any(a => a.Texto.Equals("TIPOPERSONANEMONICO") && a.Valor.Equals("NAT")))//si se encuentra el RUC en la DINARDAP de un representante legal
                     {//Se busca la informacion por la identificacion del represnetante legal
-                        List<GenericoDto> datosComplementarios = new List<GenericoDto>(obtenerInformacionPersonaDinardapPorIdentificacionPorCodigoPaquete(identificacion.Substring(0, identificacion.Length - 3), "40"));
+                        List<GenericoDto> datosComplementarios = obtenerInformacionPersonaDinardapPorIdentificacionPorCodigoPaquete(identificacion.Substring(0, identificacion.Length - 3), "40");
                         if (!datosComplementarios.Count.Equals(0))
                         {
                             // Each of these three keys is always added by both package branches,
@@ -229,7 +229,6 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                 if (codigoPaquete.Equals("39"))
                 {
                     List<GenericoDto> partesNombre;
-                    ClienteServicioWeb.DtoDatosPersonales.registros tipoPersona = institucion.datosPrincipales.Where(a => a.codigo.Equals("115")).First();
                     // Code 115 "PNL" marks a natural person, and the name comes from code 116. Any
                     // other value is treated as a legal entity, and the name comes from field 1107
                     // of the REPRESENTANTE LEGAL detail.
