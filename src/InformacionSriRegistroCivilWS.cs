@@ -244,7 +244,7 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                        a.nemonico.Equals("JUR"));//se obtiene el tipo de persona
                         partesNombre = separaNombres(institucion.detalle.Where(a => a.nombre.Equals("REPRESENTANTE LEGAL")).First().registros.Where(b => b.codigo.Equals("1107")).First().valor);
                     }
-                    // This adds a second CODIGO entry after the one from line 86. Lookups that
+                    // This adds a second CODIGO entry after the one added above. Lookups that
                     // take the first match see the earlier value.
                     datosTercero.Add(new GenericoDto("CODIGO", identificacion));
                     // An unsplittable name gives "NA" for both names and surnames.
@@ -314,7 +314,8 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                     datosTercero.Add(new GenericoDto("CALLEPRINCIPAL", CALLEPRINCIPAL));
                     datosTercero.Add(new GenericoDto("NUMERO", NUMERO));
                     // Legal entities and RUC records carry no civil status, gender or birth date,
-                    // so neutral values are sent. Line 47 may later overwrite them.
+                    // so neutral values are sent. For a natural person,
+                    // obtenerInformacionTerceroPorIdentificacion may later overwrite them.
                     datosTercero.Add(new GenericoDto("ESTADOCIVILID", "0"));
                     datosTercero.Add(new GenericoDto("ESTADOCIVILNEMONICO", ""));
                     datosTercero.Add(new GenericoDto("ESTADOCIVILNOMBRE", ""));
