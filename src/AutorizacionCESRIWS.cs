@@ -123,7 +123,6 @@ namespace ClienteServicioWeb.PorHttpWebRequest
                 Stream responseStream = webresponse.GetResponseStream();
                 using StreamReader rdr = new StreamReader(responseStream);
                 webresult = rdr.ReadToEnd();
-                rdr.Close();
                 return webresult;
             }
             catch (Exception ex)
